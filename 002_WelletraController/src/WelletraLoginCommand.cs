@@ -1,0 +1,46 @@
+using LanveVik;
+using LibNotifier;
+using System;
+
+namespace WelletraController
+{
+    /// <summary>
+    /// Authenticates against the server and stores the returned mail settings in WelletraSystem
+    /// for later mail commands.
+    /// </summary>
+    public class WelletraLogInCommand : AbstractCommand
+    {
+        public string userId;
+        public string password;
+
+        public override Int32 Execute() 
+        {
+            try
+            {
+                UserService service = new UserService();
+                service.Attach(observer);
+                WelletraLoginResponse WelletraLoginResponse = new WelletraLoginResponse();
+
+                SystemStatus check = SystemStatus.Instance().Check;
+                AuthenticateResponse authenticateResponse = service.AuthenticateToWelletraServer(userId, password);
+    
+                // Mail settings are stored before the response is checked, so a failed sign-in
+                // still replaces them.
+                WelletraSystem.Instance().MailSettings = authenticateResponse.MailSettings;
+
+                WelletraLoginResponse.ErrorCode = authenticateResponse.ErrorCode;
+                WelletraLoginResponse.IsAuthenticated = authenticateResponse.IsAuthenticated;
+                WelletraLoginResponse.ErrorMessage = authenticateResponse.Message;
+                service.Notify(WelletraLoginResponse);
+                service.Detach(observer);
+            }
+            catch (Exception ex)
+            {
+                return -1;
+            }
+
+            return 0;
+        }
+
+    }
+}

@@ -1,0 +1,46 @@
+using LanveVik;
+using LibNotifier;
+using System;
+
+namespace WelletraController
+{
+    /// <summary>
+    /// Registers a new account and, like sign-in, stores the returned mail settings even when
+    /// registration fails.
+    /// </summary>
+    public class WelletraRegisterCommand : AbstractCommand
+    {
+        public string userId;
+        public string password;
+        public string email;
+
+        public override Int32 Execute() 
+        {
+            try
+            {
+                UserService service = new UserService();
+                service.Attach(observer);
+                WelletraRegisterResponse WelletraRegisterResponse = new WelletraRegisterResponse();
+
+                SystemStatus check = SystemStatus.Instance().Check;
+
+                RegisterResponse registerResponse = service.RegisterToWelletraServer(userId, password, email);
+
+                WelletraSystem.Instance().MailSettings = registerResponse.MailSettings;
+
+                WelletraRegisterResponse.ErrorCode = registerResponse.ErrorCode;
+                WelletraRegisterResponse.IsRegistered = registerResponse.IsRegistered;
+                WelletraRegisterResponse.ErrorMessage = registerResponse.Message;
+                service.Notify(WelletraRegisterResponse);
+                service.Detach(observer);
+            }
+            catch (Exception ex)
+            {
+                return -1;
+            }
+
+            return 0;
+        }
+
+    }
+}
