@@ -198,16 +198,19 @@ namespace WelletraController
 
         /// <summary>
         /// Update stores the response first and this method acts on it. The field is cleared
-        /// afterwards so a stale response is never processed twice. Only SYNCHRONIZE_ERROR triggers
+        /// before acting, so a stale response is never processed twice and the response of the
+        /// command this starts is not lost. Only LanveVik.ErrorCode.Error triggers
         /// a report; other network error codes still end as a completed sync.
         /// </summary>
         public void notifyComplete(object aObject)
         {
-            if (systemReturn != null)
+            ICommandResponse response = systemReturn;
+            systemReturn = null;
+            if (response != null)
             {
-                if (systemReturn is GetAllAppointmentsResponse)
+                if (response is GetAllAppointmentsResponse)
                 {
-                    GetAllAppointmentsResponse res = (GetAllAppointmentsResponse)systemReturn;
+                    GetAllAppointmentsResponse res = (GetAllAppointmentsResponse)response;
 
                     if (res.ErrorCode == 0)
                     {
@@ -222,11 +225,11 @@ namespace WelletraController
                         HandleSyncComplete();
                     }
                 }
-                else if (systemReturn is SynchronizeNetworkResponse)
+                else if (response is SynchronizeNetworkResponse)
                 {
-                    SynchronizeNetworkResponse res = (SynchronizeNetworkResponse)systemReturn;
+                    SynchronizeNetworkResponse res = (SynchronizeNetworkResponse)response;
 
-                    if (res.ErrorCode == (int)ErrorCode.SYNCHRONIZE_ERROR)
+                    if (res.ErrorCode == (int)LanveVik.ErrorCode.Error)
                     {
                         SendErrorReport("Auto Sync- Error occurred while synchronizing network for user: " + WelletraSystem.Instance().UserId + "\nActual Message: " + res.ErrorMessage);
                     }
@@ -236,8 +239,6 @@ namespace WelletraController
                     HandleSyncComplete();
                 }
             }
-
-            systemReturn = null;
         }
         #endregion
 

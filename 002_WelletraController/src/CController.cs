@@ -13,7 +13,6 @@ namespace WelletraController
     {
         AbstractCommand command = null;
         IProgress notifyProgress = null;
-        State state = null;
 
         public void SetCommand(AbstractCommand cmd)
         {
@@ -76,7 +75,7 @@ namespace WelletraController
             Debug.WriteLine("Background thread completed event");
             // WelletraSystem is reinitialised after every command, whether it succeeded or not.
             WelletraSystem.Instance().Initialize();
-            if (e.Result != null && e.Result is IObserver)
+            if (e.Error == null && e.Result != null && e.Result is IObserver)
             {
                 IObserver OB = (IObserver)e.Result;
 

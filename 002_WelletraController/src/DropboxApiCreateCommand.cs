@@ -20,7 +20,7 @@ namespace WelletraController
                 dropBox.Attach(observer);
                 DropboxApiCreateResponse response = new DropboxApiCreateResponse();
 
-                SystemStatus check = SystemStatus.Instance().Check;
+                State check = SystemStatus.Instance().Check;
                 response.ErrorCode = dropBox.CreateDropboxApi(userSettings);
                 response.userSettings = userSettings;
 

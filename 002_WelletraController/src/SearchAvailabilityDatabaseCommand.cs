@@ -20,7 +20,7 @@ namespace WelletraController
                 dropBox.Attach(observer);
 				
                 UserSettings userSettings = WelletraSystem.Instance().GetUserSettings();
-				SystemStatus check = SystemStatus.Instance().Check;
+				State check = SystemStatus.Instance().Check;
                 Byte[] data = dropBox.SearchAvailablilityDatabase(folderPath, userSettings);
                 SearchAvailabilityDatabaseResponse response = new SearchAvailabilityDatabaseResponse();
                 response.data = data;

@@ -16,7 +16,7 @@ namespace WelletraController
         {
             try
             {
-     			SystemStatus check = SystemStatus.Instance().Check;
+     			State check = SystemStatus.Instance().Check;
                MailSettings mailSettings = WelletraSystem.Instance().MailSettings;
 
                 mailService.SendErrorMail(errorMessage, mailSettings);

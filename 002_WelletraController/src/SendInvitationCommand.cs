@@ -20,7 +20,7 @@ namespace WelletraController
                 mailService.Attach(observer);
 
                 SendInvitationResponse sendingResponse = new SendInvitationResponse();
-                SystemStatus check = SystemStatus.Instance().Check;
+                State check = SystemStatus.Instance().Check;
 
                 sendingResponse.isSuccess = mailService.SendInvitation(mail, calendarInfo, isIndividual);
 

@@ -19,7 +19,7 @@ namespace WelletraController
                 mailService.Attach(observer);
                 SendMailResponse response = new SendMailResponse();
 				
-				SystemStatus check = SystemStatus.Instance().Check;
+				State check = SystemStatus.Instance().Check;
                 MailSettings mailSettings = WelletraSystem.Instance().MailSettings;
 
                 response.isSuccess = mailService.SendMail(mailList, mailSettings);

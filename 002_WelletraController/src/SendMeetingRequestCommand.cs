@@ -19,7 +19,7 @@ namespace WelletraController
                 mailService.Attach(observer);
 
                 SendMeetingRequestResponse requestResponse = new SendMeetingRequestResponse();
-				SystemStatus check = SystemStatus.Instance().Check;
+				State check = SystemStatus.Instance().Check;
                 requestResponse.isSuccess = mailService.SendMeetingRequest(item, calendarInfo);
 
                 mailService.Notify(requestResponse);

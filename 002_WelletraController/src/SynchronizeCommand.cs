@@ -17,7 +17,7 @@ namespace WelletraController
 
         public override Int32 Execute()
         {
-            SystemStatus check = SystemStatus.Instance().Check;
+            State check = SystemStatus.Instance().Check;
             try
  		    {
                 dropBox.Attach(observer);

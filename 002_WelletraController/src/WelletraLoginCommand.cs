@@ -21,7 +21,7 @@ namespace WelletraController
                 service.Attach(observer);
                 WelletraLoginResponse WelletraLoginResponse = new WelletraLoginResponse();
 
-                SystemStatus check = SystemStatus.Instance().Check;
+                State check = SystemStatus.Instance().Check;
                 AuthenticateResponse authenticateResponse = service.AuthenticateToWelletraServer(userId, password);
     
                 // Mail settings are stored before the response is checked, so a failed sign-in

@@ -22,7 +22,7 @@ namespace WelletraController
                 service.Attach(observer);
                 WelletraRegisterResponse WelletraRegisterResponse = new WelletraRegisterResponse();
 
-                SystemStatus check = SystemStatus.Instance().Check;
+                State check = SystemStatus.Instance().Check;
 
                 RegisterResponse registerResponse = service.RegisterToWelletraServer(userId, password, email);
 

@@ -277,15 +277,15 @@ namespace WelletraController
                 if (calendarType != value)
                 {
                     calendarType = value;
-                    if (calendarType == LibNotifier.CalendarType.GOOGLE)
+                    if (calendarType == LibNotifier.CalendarType.Google)
                     {
                         calendar = new GoogleCalendar();
                     }
-                    else if (calendarType == LibNotifier.CalendarType.OUTLOOK)
+                    else if (calendarType == LibNotifier.CalendarType.Outlook)
                     {
                         calendar = new OutlookCalendar();
                     }
-                    else if (calendarType == LibNotifier.CalendarType.EXCHANGE_SERVER)
+                    else if (calendarType == LibNotifier.CalendarType.ExchangeServer)
                     {
                         calendar = new ExchangeServer();
                     }
@@ -322,7 +322,7 @@ namespace WelletraController
             }
             else
             {
-                CalendarType = LibNotifier.CalendarType.OUTLOOK;
+                CalendarType = LibNotifier.CalendarType.Outlook;
             }
 
             GetAllAppointmentsCommand command = new GetAllAppointmentsCommand();
@@ -379,15 +379,15 @@ namespace WelletraController
             command.calendarInfo = calendarInfo;
             command.isIndividual = isIndividual;
 
-            if (calendarInfo.CalendarType == (int)LibNotifier.CalendarType.OUTLOOK)
+            if (calendarInfo.CalendarType == (int)LibNotifier.CalendarType.Outlook)
             {
                 command.mailService = new OutlookMailService();
             }
-            else if (calendarInfo.CalendarType == (int)LibNotifier.CalendarType.GOOGLE)
+            else if (calendarInfo.CalendarType == (int)LibNotifier.CalendarType.Google)
             {
                 command.mailService = new GoogleMailService();
             }
-            else if (calendarInfo.CalendarType == (int)LibNotifier.CalendarType.EXCHANGE_SERVER)
+            else if (calendarInfo.CalendarType == (int)LibNotifier.CalendarType.ExchangeServer)
             {
                 command.mailService = new ExchangeServerMailService();
             }
@@ -404,15 +404,15 @@ namespace WelletraController
             command.item = item;
             command.calendarInfo = info;
 
-            if (info.CalendarType == (int)LibNotifier.CalendarType.OUTLOOK)
+            if (info.CalendarType == (int)LibNotifier.CalendarType.Outlook)
             {
                 command.mailService = new OutlookMailService();
             }
-            else if (info.CalendarType == (int)LibNotifier.CalendarType.GOOGLE)
+            else if (info.CalendarType == (int)LibNotifier.CalendarType.Google)
             {
                 command.mailService = new GoogleMailService();
             }
-            else if (info.CalendarType == (int)LibNotifier.CalendarType.EXCHANGE_SERVER)
+            else if (info.CalendarType == (int)LibNotifier.CalendarType.ExchangeServer)
             {
                 command.mailService = new ExchangeServerMailService();
             }
@@ -542,7 +542,7 @@ namespace WelletraController
 
         public void Initialize()
         {
-            Check = LibNotifier.State.INITIALIZED;
+            Check = LibNotifier.State.None;
         }
 
         /// <summary>
@@ -625,7 +625,7 @@ namespace WelletraController
         {
             try
             {
-                Check = LibNotifier.State.UNINITIALIZED;
+                Check = LibNotifier.State.Cancel;
                 Uninitialize();
 
                 Thread.Sleep(1000);

@@ -80,7 +80,9 @@ namespace MailSystem
                             // LogoRUL must be set before MailFormat runs, because the templates
                             // read it while building the body.
                             mail.LogoRUL = "cid:welletra-logo";
-                            // The same Attachment instance is added to every message in the list.
+                            // The same Attachment instance is added to every message in the list,
+                            // so its stream is rewound for each one.
+                            attachedLogoImage.ContentStream.Position = 0;
                             message.Attachments.Add(attachedLogoImage);
                         }
                         string finalMessage = "";

@@ -48,7 +48,7 @@ namespace LanveVik
     }
 
     [DataContract()]
-    public class RegisterResponse : MailSettings
+    public class RegisterResponse
     {
         [DataMember()]
         public int ErrorCode { get; set; }

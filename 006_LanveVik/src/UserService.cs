@@ -3,6 +3,7 @@ using System.Net;
 using System.Runtime.Serialization.Json;
 using System.IO;
 using System.Management;
+using System.Configuration;
 
 using LibNotifier;
 
@@ -15,7 +16,7 @@ namespace LanveVik
         /// This url needs to be set to the global userservice 
         /// of the Welletra server
         /// </summary>
-        private static string UserServiceUrl = "http://203.0.113.10:3333/UserAuthenticationService.svc/";
+        private static string UserServiceUrl = ConfigurationManager.AppSettings["UserServiceUrl"] ?? "http://203.0.113.10:3333/UserAuthenticationService.svc/";
         /// <summary>
         /// Authenticates to Welletra Server
         /// </summary>

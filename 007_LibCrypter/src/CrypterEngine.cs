@@ -190,7 +190,7 @@ namespace LibCrypter
                     ict.Dispose();
                 //close the output streams
                 if (cs != null)
-                    cs.Close();
+                    try { cs.Close(); } catch (CryptographicException) { } // a failed final block fails again here
                 if (ms != null)
                     ms.Close();
             }

@@ -85,7 +85,7 @@ namespace CalendarSystem
                 return availableList;
             }
 
-            bool systemCheck = SystemStatus.Instance().Check;
+            State systemCheck = SystemStatus.Instance().Check;
             allappointmentList = allappointmentList.OrderBy(f => f.StartTime).ToList();
 
             foreach (TimeSlot slot in allappointmentList)

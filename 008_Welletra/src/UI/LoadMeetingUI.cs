@@ -8,7 +8,6 @@ using Welletra;
 using Welletra.UI;
 using LibNotifier;
 using LibAppSettings;
-using ProgressDisk;
 using WelletraController;
 
 namespace Welletra.UI
@@ -122,9 +121,9 @@ namespace Welletra.UI
             {
                 calendarInfo = exchangeServerLoginUI.GetCalendarInfo();
 
-                calendarInfo.CalendarType = (int)CalendarType.Exchange;
+                calendarInfo.CalendarType = (int)CalendarType.ExchangeServer;
 
-                WelletraController.WelletraSystem.Instance().CalendarType = CalendarType.Exchange; 
+                WelletraController.WelletraSystem.Instance().CalendarType = CalendarType.ExchangeServer; 
                 DialogResult = DialogResult.OK;
                 this.Dispose();
 
