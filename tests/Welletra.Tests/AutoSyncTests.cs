@@ -51,6 +51,16 @@ namespace Welletra.Tests
             Directory.Delete(root, true);
         }
 
+        private class HeldContext : SynchronizationContext
+        {
+            public readonly ManualResetEventSlim Release = new ManualResetEventSlim();
+
+            public override void Post(SendOrPostCallback callback, object state)
+            {
+                ThreadPool.QueueUserWorkItem(_ => { Release.Wait(); callback(state); });
+            }
+        }
+
         private List<object> Received()
         {
             lock (mainScreen.Received) return mainScreen.Received.ToList();
@@ -69,8 +79,15 @@ namespace Welletra.Tests
             Assert.True(system.InitializeAuthorization());
             Assert.Equal(0, TestObserver.Run<DropboxApiCreateResponse>(o => system.CreateDropboxApi(settings, o)).ErrorCode);
 
+            // Command completions reach this thread's context, as they reach a client's UI thread:
+            // held back until the second start has been refused.
+            SynchronizationContext context = SynchronizationContext.Current;
+            HeldContext held = new HeldContext();
+            SynchronizationContext.SetSynchronizationContext(held);
             Assert.True(system.StartManualSync());
             Assert.False(system.StartManualSync());
+            SynchronizationContext.SetSynchronizationContext(context);
+            held.Release.Set();
             // The appointments are handed on after the network sync has started, so they may
             // arrive before or after its completion.
             Func<object, bool> appointments = o => o is List<Appointment> list && list.Any(a => a.Subject == "Sync planning");
