@@ -62,8 +62,7 @@ namespace Microsoft.Exchange.WebServices.Data
         /// </summary>
         public void AutodiscoverUrl(string emailAddress, AutodiscoverRedirectionUrlValidationCallback validateRedirectionUrlCallback)
         {
-            string domain = emailAddress.Substring(emailAddress.LastIndexOf('@') + 1);
-            if (!emailAddress.Contains("@") || !string.Equals(domain, ExchangeStore.Domain, StringComparison.OrdinalIgnoreCase))
+            if (!ExchangeStore.InDomain(emailAddress))
             {
                 throw new InvalidOperationException("The Autodiscover service couldn't be located.");
             }

@@ -31,6 +31,14 @@ namespace Microsoft.Exchange.WebServices.Data
         }
 
         /// <summary>
+        /// Whether the address is of the server's mail domain.
+        /// </summary>
+        internal static bool InDomain(string address)
+        {
+            return address.Contains("@") && string.Equals(address.Substring(address.LastIndexOf('@') + 1), Domain, StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
         /// The mailbox of an address of the domain, or null while nothing has reached it.
         /// </summary>
         public static Mailbox Find(string address)
@@ -47,7 +55,7 @@ namespace Microsoft.Exchange.WebServices.Data
         internal static Mailbox Open(string user)
         {
             string address = user.Contains("@") ? user : user + "@" + Domain;
-            if (!string.Equals(address.Substring(address.LastIndexOf('@') + 1), Domain, StringComparison.OrdinalIgnoreCase))
+            if (!InDomain(address))
             {
                 return null;
             }
