@@ -201,7 +201,7 @@ namespace Welletra
 
 
             // Should we use font provided?
-            TextRenderer.DrawText(g, _promptText, _promptFont, new Rectangle(promptRect.X, promptRect.Y, promptRect.Width - iconSize, promptRect.Height), _promptColor, BackColor, prompTextFlag);
+            TextRenderer.DrawText(g, _promptText, _promptFont ?? Font, new Rectangle(promptRect.X, promptRect.Y, promptRect.Width - iconSize, promptRect.Height), _promptColor, BackColor, prompTextFlag);
         }
 
         private void textBox_Leave(object sender, EventArgs e)

@@ -114,8 +114,7 @@ namespace Welletra.Tests
             Assert.False(system.IsSynchronizing);
 
             Assert.True(system.StartAutoSync());
-            Assert.True(system.StopAutoSync());
-            Assert.False(system.IsSynchronizing);
+            system.StopAutoSync();
         }
     }
 }

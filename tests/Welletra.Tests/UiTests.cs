@@ -155,6 +155,28 @@ namespace Welletra.Tests
         }
 
         [Fact]
+        public void PromptBoxWithoutPromptFontPaintsItsPrompt()
+        {
+            RunUi(() =>
+            {
+                Exception painting = null; // Mono hands an exception out of WndProc to ThreadException
+                ThreadExceptionEventHandler caught = (s, e) => painting = e.Exception;
+                Application.ThreadException += caught;
+                Form form = new Form();
+                Button other = new Button();
+                form.Controls.Add(other);
+                form.Controls.Add(new TextBoxPrompt { PromptText = "Search" });
+                form.Show();
+                other.Focus();
+                form.Refresh();
+                Application.DoEvents();
+                form.Dispose();
+                Application.ThreadException -= caught;
+                Assert.Null(painting);
+            });
+        }
+
+        [Fact]
         public void MeetingTimesRunFrom30To180Minutes()
         {
             Assert.Equal(new[] { 30, 45, 60, 90, 120, 180 },

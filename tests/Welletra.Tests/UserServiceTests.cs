@@ -12,7 +12,7 @@ namespace Welletra.Tests
     public class UserServiceTests : IDisposable
     {
         private const int SmtpPort = 2526;
-        private readonly UserServiceStub.UserServer server = UserServiceStub.UserServer.Start(18733, "/UserAuthenticationService.svc/", SmtpPort, "us-tests@localhost", "us-secret");
+        private readonly UserServiceStub.UserServer server = UserServiceStub.UserServer.Start(18734, "/UserAuthenticationService.svc/", SmtpPort, "us-tests@localhost", "us-secret");
 
         public void Dispose() { server.Stop(); }
 
