@@ -64,8 +64,7 @@ namespace WelletraController
 
         /// <summary>
         /// Every path that does not begin an asynchronous fetch must reach HandleSyncComplete.
-        /// Otherwise IsSynchronizing stays true and the timer is never restarted. The early returns
-        /// for no selected folders skip that call, which leaves the timer stopped.
+        /// Otherwise IsSynchronizing stays true and the timer is never restarted.
         /// </summary>
         void StartSync()
         {
@@ -73,7 +72,8 @@ namespace WelletraController
             appSettings = WelletraSystem.Instance().GetAppSettings();
             if (appSettings != null)
             {
-                autoSyncInterval = appSettings.AutoSyncInterval * MinuteInMilliSecond;
+                // Settings made on this run hold no interval yet; Load reads that as 30 minutes.
+                autoSyncInterval = (appSettings.AutoSyncInterval > 0 ? appSettings.AutoSyncInterval : 30) * MinuteInMilliSecond;
 
                 if (WelletraSystem.Instance().LoggedIn)
                 {
@@ -87,9 +87,9 @@ namespace WelletraController
                             selectedFolders = userSettings.FolderInfos.Where(f => f.IsSelected == true).ToList();
                         }
 
-                        if (selectedFolders == null) { return; }
+                        if (selectedFolders == null) { HandleSyncComplete(); return; }
 
-                        if (selectedFolders.Count == 0) { return; }
+                        if (selectedFolders.Count == 0) { HandleSyncComplete(); return; }
 
                         CalendarInfo info = WelletraSystem.Instance().GetDefaultCalendarInfo();
                         if (info != null)
@@ -114,7 +114,7 @@ namespace WelletraController
         void HandleSyncComplete()
         {
             WelletraSystem.Instance().IsSynchronizing = false;
-            bool status = WelletraSystem.Instance().GetAppSettings().IsAutoSyncDisable;
+            bool status = WelletraSystem.Instance().GetAppSettings()?.IsAutoSyncDisable ?? false;
 
             if (status == false)
             {

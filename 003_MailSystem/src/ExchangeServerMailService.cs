@@ -451,32 +451,8 @@ X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
             {
                 return true;
             }
-            if ((sslPolicyErrors & SslPolicyErrors.RemoteCertificateChainErrors) ==
-            SslPolicyErrors.RemoteCertificateChainErrors)
-            {
-                if (chain != null && chain.ChainStatus != null)
-                {
-                    foreach (X509ChainStatus status in chain.ChainStatus)
-                    {
-                        if ((certificate.Subject == certificate.Issuer) && (status.Status ==
-                        X509ChainStatusFlags.UntrustedRoot))
-                        {
-                            continue;
-                        }
-                        else if (status.Status != X509ChainStatusFlags.NoError)
-                        {
-                            return false;
-                        }
-                    }
-                }
-
-                return true;
-            }
-            else
-            {
-                // In all other cases, return false.
-                return false;
-            }
+            // Any other error, a self-signed certificate or a name mismatch among them, is refused.
+            return false;
         } 
         #endregion
         #endregion

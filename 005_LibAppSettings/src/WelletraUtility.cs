@@ -161,6 +161,12 @@ namespace LibAppSettings
                 if (userSettings == null)
                 {
                     userSettings = new UserSettings();
+                    userSettings.WelletraUserID = this.UserId;
+                    UpdateUserSettings(userSettings);
+                }
+                if (userSettings.FolderInfos == null)
+                {
+                    userSettings.FolderInfos = new List<FolderInfo>();
                 }
 
                 //get folder profile
@@ -236,6 +242,11 @@ namespace LibAppSettings
                 {
                     appSettings = new AppSettings();
                     appSettings.UserSettings = new List<UserSettings>();
+                }
+
+                if (GetUserSettings() == null)
+                {
+                    UpdateUserSettings(new UserSettings() { WelletraUserID = this.UserId });
                 }
 
                 if (appSettings.UserSettings.Count > 0)

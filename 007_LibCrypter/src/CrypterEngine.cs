@@ -231,6 +231,9 @@ namespace LibCrypter
             }
             catch (System.Exception)
             {
+                if (fstrLicense != null)
+                    fstrLicense.Close();
+                throw;
             }
             if (fstrLicense != null)
                 fstrLicense.Close();

@@ -104,17 +104,28 @@ namespace Welletra.Tests
             Assert.DoesNotContain(member.FreeSlots, s => s.StartTime < start.AddHours(1).ToUniversalTime() && s.EndTime > start.ToUniversalTime());
         }
 
+        private System.Timers.Timer AutoSyncTimer()
+        {
+            object synchronizer = typeof(WelletraSystem).GetField("synchronizer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(system);
+            return (System.Timers.Timer)typeof(AutoSynchronizer).GetField("timerAutoSync", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(synchronizer);
+        }
+
         [Fact]
-        public void WithoutASelectedFolderNothingIsFetchedAndAutoSyncStops()
+        public void WithoutSettingsOrASelectedFolderNothingIsFetchedAndTheTimerRunsOn()
         {
             settings.FolderInfos[0].IsSelected = false;
+            // As on a first run: no settings yet, then new ones with auto sync on.
+            system.UninitializeSettings();
+            Assert.True(system.StartAutoSync());
+            Assert.True(system.StartManualSync());
+            Assert.True(AutoSyncTimer().Enabled);
+
+            system.UpdateUserSettings(settings);
             Assert.True(system.StartManualSync());
             Thread.Sleep(1000);
             Assert.Empty(mainScreen.Received);
             Assert.False(system.IsSynchronizing);
-
-            Assert.True(system.StartAutoSync());
-            system.StopAutoSync();
+            Assert.True(AutoSyncTimer().Enabled);
         }
     }
 }

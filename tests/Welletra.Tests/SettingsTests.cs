@@ -86,6 +86,24 @@ namespace Welletra.Tests
         }
 
         [Fact]
+        public void AUserWithoutSettingsKeepsItsFolderProfileAndCalendar()
+        {
+            WelletraSystem system = WelletraSystem.Instance();
+            SharedItemInfo item = new SharedItemInfo { FullPath = "/Team" };
+            item.MemberInfo.Add(new MemberInfo { Name = "Ann", EmailAddress = "ann@example.test" });
+
+            system.UserId = "folder-user-" + Guid.NewGuid().ToString("N");
+            system.UpdateMemberInformation(item);
+            Assert.Equal("Ann", Assert.Single(Assert.Single(system.GetUserSettings().FolderInfos).Members).DisplayName);
+
+            system.UserId = "calendar-first-user-" + Guid.NewGuid().ToString("N");
+            system.AddCalendarInfo(new CalendarInfo { CalendarType = (int)CalendarType.Google, EmailAddress = "first@example.test" });
+            Assert.Equal("first@example.test", Assert.Single(system.GetUserSettings().CalendarInfoList).EmailAddress);
+            system.UpdateMemberInformation(item);
+            Assert.Equal("Team", Assert.Single(system.GetUserSettings().FolderInfos).FolderName);
+        }
+
+        [Fact]
         public void CancelStopsACommandAndTheNextOneRuns()
         {
             WelletraSystem system = SignIn("cancel-user");

@@ -36,6 +36,8 @@ namespace Welletra.Tests
                 engine.WriteToFile(file, data);
                 Assert.Equal(data, engine.ReadFromFile(file));
                 Assert.Null(engine.ReadFromFile(Path.Combine(folder, "missing.bin")));
+                // A path that cannot be written is reported, not passed over.
+                Assert.ThrowsAny<UnauthorizedAccessException>(() => engine.WriteToFile(Path.Combine(folder, "sub"), data));
             }
             finally
             {

@@ -35,11 +35,12 @@ namespace CalendarSystem
         protected DateTime GetAppointmentSearchStartTime()
         {
             DateTime now = DateTime.Now;
-            if (now.DayOfWeek > DayOfWeek.Monday)
+            // Midnight on this week's Monday; Sunday ends the week.
+            if (now.DayOfWeek != DayOfWeek.Monday)
             {
-                now = now.AddDays(-((int)now.DayOfWeek - 1));
-                now = new DateTime(now.Year, now.Month, now.Day, 0, 0, 0);
+                now = now.AddDays(-(((int)now.DayOfWeek + 6) % 7));
             }
+            now = new DateTime(now.Year, now.Month, now.Day, 0, 0, 0);
             return now;
         }
 
@@ -90,7 +91,7 @@ namespace CalendarSystem
 
             foreach (TimeSlot slot in allappointmentList)
             {
-                if (slot.EndTime >= availableStartTime && slot.StartTime < availableStartTime.AddDays(days))
+                if (slot.EndTime >= availableStartTime && slot.StartTime < now.AddDays(days))
                 {
                     if (slot.StartTime > availableStartTime)
                     {

@@ -235,41 +235,8 @@ namespace CalendarSystem
                 return true;
             }
 
-            // If there are errors in the certificate chain, look at each error to determine the cause.
-            if ((sslPolicyErrors & System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors) != 0)
-            {
-                if (chain != null && chain.ChainStatus != null)
-                {
-                    foreach (X509ChainStatus status in chain.ChainStatus)
-                    {
-                        if ((certificate.Subject == certificate.Issuer) &&
-                           (status.Status == X509ChainStatusFlags.UntrustedRoot))
-                        {
-                            // Self-signed certificates with an untrusted root are valid.
-                            continue;
-                        }
-                        else
-                        {
-                            if (status.Status != X509ChainStatusFlags.NoError)
-                            {
-                                // If there are any other errors in the certificate chain, the certificate is invalid,
-                                // so the method returns false.
-                                return false;
-                            }
-                        }
-                    }
-                }
-
-                // When processing reaches this line, the only errors in the certificate chain are
-                // untrusted root errors for self-signed certificates. These certificates are valid
-                // for default Exchange server installations, so return true.
-                return true;
-            }
-            else
-            {
-                // In all other cases, return false.
-                return false;
-            }
+            // Any other error, a self-signed certificate or a name mismatch among them, is refused.
+            return false;
         }
 
 

@@ -77,6 +77,7 @@ namespace CalendarSystem
                                 app.Body = currentEvent.Content.Content;
                                 app.StartTime = recurrenceWhen.StartTime;
                                 app.EndTime = recurrenceWhen.EndTime;
+                                app.IsRecurring = true;
                                 appList.Add(app);
                             }
                         } 

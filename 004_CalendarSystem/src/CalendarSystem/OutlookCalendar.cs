@@ -124,9 +124,10 @@ namespace CalendarSystem
                         }
                     }
                 }
-                catch
+                catch (System.Exception ex)
                 {
-
+                    this.ErrorOccured = true;
+                    this.ErrorMessage = ex.Message;
                 }
             }
             catch (System.Exception ex)
@@ -154,10 +155,10 @@ namespace CalendarSystem
                     if (appItem.IsRecurring)
                     {
                         Outlook.RecurrencePattern orp = appItem.GetRecurrencePattern();
-                        start = new DateTime(start.Year, start.Month, start.Day, appItem.Start.Hour, appItem.Start.Minute, appItem.Start.Second);
-                        end = new DateTime(end.Year, end.Month, end.Day, appItem.Start.Hour, appItem.Start.Minute, appItem.Start.Second);
+                        DateTime recStart = new DateTime(start.Year, start.Month, start.Day, appItem.Start.Hour, appItem.Start.Minute, appItem.Start.Second);
+                        DateTime recEnd = new DateTime(end.Year, end.Month, end.Day, appItem.Start.Hour, appItem.Start.Minute, appItem.Start.Second);
                         AppointmentItem recItem = null;
-                        for (DateTime ix = start; ix <= end; ix = ix.AddDays(1))
+                        for (DateTime ix = recStart; ix <= recEnd; ix = ix.AddDays(1))
                         {
                             try
                             {

@@ -40,8 +40,8 @@ namespace Welletra.UI
         {
             // gradient of the form background
             System.Drawing.Rectangle rect = this.ClientRectangle;
-            System.Drawing.Drawing2D.LinearGradientBrush brush = new System.Drawing.Drawing2D.LinearGradientBrush(rect, System.Drawing.Color.LightBlue, System.Drawing.Color.LightBlue, 50.0F);
-            e.Graphics.FillRectangle(brush, rect);
+            using (System.Drawing.Drawing2D.LinearGradientBrush brush = new System.Drawing.Drawing2D.LinearGradientBrush(rect, System.Drawing.Color.LightBlue, System.Drawing.Color.LightBlue, 50.0F))
+                e.Graphics.FillRectangle(brush, rect);
             base.OnPaint(e);
         }      
 
