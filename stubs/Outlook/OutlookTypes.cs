@@ -1,5 +1,5 @@
 // Stand-in for the rest of Outlook's interop types (Microsoft.Office.Interop.Outlook), beside the
-// four in 004_CalendarSystem/src/Microsoft/Office/Interop/Outlook/OutlookInterop.cs, written as
+// four in src/Microsoft/Office/Interop/Outlook/OutlookInterop.cs, written as
 // embedded interop types with only the members OutlookCalendar and OutlookMailService call. They
 // only let the program compile: Outlook cannot start here. Interface GUIDs of the form
 // 000630xx-0000-0000-C000-000000000046 and the DispIds are Outlook's own; Store, Stores, Account,
