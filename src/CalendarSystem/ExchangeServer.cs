@@ -13,7 +13,7 @@ namespace CalendarSystem
 {
     public class ExchangeServer : CalendarService
     {
-        private class ConnectionRespone
+        private class ConnectionResponse
         {
             public FindItemsResults<Microsoft.Exchange.WebServices.Data.Appointment> Appointment { get; set; }
             public bool isSuccess { get; set; }
@@ -21,9 +21,9 @@ namespace CalendarSystem
             public string AuthServer { get; set; }
         }
 
-        private ConnectionRespone CheckAuth(CalendarInfo calendarInfo, int days = 30)
+        private ConnectionResponse CheckAuth(CalendarInfo calendarInfo, int days = 30)
         {
-            ConnectionRespone ret = new ConnectionRespone();
+            ConnectionResponse ret = new ConnectionResponse();
             #region Check the availability
 
             bool isAuthServerNameAvailable = !string.IsNullOrEmpty(calendarInfo.AuthServerName);
@@ -64,10 +64,10 @@ namespace CalendarSystem
            
             return ret;
         }
-        private ConnectionRespone CheckWithAutoDiscover(CalendarInfo calendarInfo, string serverName, int days)
+        private ConnectionResponse CheckWithAutoDiscover(CalendarInfo calendarInfo, string serverName, int days)
         {
             string authServer = "";
-            ConnectionRespone ret = new ConnectionRespone();
+            ConnectionResponse ret = new ConnectionResponse();
             ExchangeService exchangeService = null;
             bool isdiscovered = false;
 
@@ -106,9 +106,9 @@ namespace CalendarSystem
             }
             return ret;
         }
-        private ConnectionRespone CheckManual(CalendarInfo calendarInfo, string serverName, int days)
+        private ConnectionResponse CheckManual(CalendarInfo calendarInfo, string serverName, int days)
         {
-            ConnectionRespone ret = new ConnectionRespone();
+            ConnectionResponse ret = new ConnectionResponse();
             try
             {
                 //check manual if not
@@ -146,7 +146,7 @@ namespace CalendarSystem
         {
             List<Appointment> retAppointmentList = new List<Appointment>();
 
-            ConnectionRespone ret = new ConnectionRespone();
+            ConnectionResponse ret = new ConnectionResponse();
 
             #region Check the connection
 
@@ -189,9 +189,9 @@ namespace CalendarSystem
 
             return retAppointmenList;
         }
-        private ConnectionRespone CheckConnection(ExchangeService exchangeService, int days)
+        private ConnectionResponse CheckConnection(ExchangeService exchangeService, int days)
         {
-            ConnectionRespone ret = new ConnectionRespone();
+            ConnectionResponse ret = new ConnectionResponse();
             try
             {
                 DateTime start = GetAppointmentSearchStartTime();

@@ -20,7 +20,7 @@ namespace ExceptionHandler
             return instance;
         }
 
-        public void initalize(string folder)
+        public void initialize(string folder)
         {
             try
             {

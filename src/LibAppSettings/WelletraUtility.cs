@@ -66,7 +66,7 @@ namespace LibAppSettings
             }
         }
 
-        public void UnIntialize()
+        public void Uninitialize()
         {
             try
             {

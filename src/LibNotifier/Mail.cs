@@ -13,7 +13,7 @@ namespace LibNotifier
         public string SenderName { get; set; }
         public string SenderEmailAddress { get; set; }
         public string FolderNane { get; set; }
-        public string LogoRUL { get; set; }
+        public string LogoUrl { get; set; }
         public string Attachment { get; set; }
         public List<string> ReceiverEmailAddressList { get; set; }
     }

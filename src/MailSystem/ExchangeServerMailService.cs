@@ -14,7 +14,7 @@ namespace MailSystem
     {
         public override bool SendInvitation(LibNotifier.Mail mail, CalendarInfo calendarInfo, bool isIndividual = true)
         {
-            ConnectionRespone conRespone = new ConnectionRespone();
+            ConnectionResponse conRespone = new ConnectionResponse();
             conRespone = CheckAuthForSendInvitation(mail, calendarInfo, isIndividual);
             if (conRespone.isSuccess)
             {
@@ -41,7 +41,7 @@ namespace MailSystem
                 {
                     FileAttachment attachment = emailMsg.Attachments.AddFileAttachment(file);
                     attachment.ContentId = "welletra-logo";
-                    mail.LogoRUL = "cid:welletra-logo";
+                    mail.LogoUrl = "cid:welletra-logo";
                 }
 
                 s = f.MailMessage(mail);
@@ -69,9 +69,9 @@ namespace MailSystem
         }
 
         #region SendInvitation
-        private ConnectionRespone CheckAuthForSendInvitation(LibNotifier.Mail mail, CalendarInfo calendarInfo, bool isIndividual)
+        private ConnectionResponse CheckAuthForSendInvitation(LibNotifier.Mail mail, CalendarInfo calendarInfo, bool isIndividual)
         {
-            ConnectionRespone respone = new ConnectionRespone();
+            ConnectionResponse respone = new ConnectionResponse();
             bool authServerIsExisted = !String.IsNullOrEmpty(calendarInfo.AuthServerName);
             string server = "";
             if (authServerIsExisted)
@@ -110,10 +110,10 @@ namespace MailSystem
             }
         }
 
-        private ConnectionRespone CheckSendInvitationWithAutoDiscover(LibNotifier.Mail mail, CalendarInfo calendarInfo, bool isIndivisual, string serverName)
+        private ConnectionResponse CheckSendInvitationWithAutoDiscover(LibNotifier.Mail mail, CalendarInfo calendarInfo, bool isIndivisual, string serverName)
         {
             string serverDiscover = "";
-            ConnectionRespone respone = new ConnectionRespone();
+            ConnectionResponse respone = new ConnectionResponse();
             ExchangeService autoDiscoverService = null;
             bool autodiscoverSuccess = false;
             try
@@ -150,7 +150,7 @@ namespace MailSystem
             return respone;
         }
 
-        private class ConnectionRespone
+        private class ConnectionResponse
 
         {
             public bool isSuccess { get; set; }
@@ -158,9 +158,9 @@ namespace MailSystem
             public string AuthServer { get; set; }
         }
 
-        private ConnectionRespone CheckSendInvitationManual(LibNotifier.Mail mail, CalendarInfo calendarInfo, bool isIndivisual, string serverName)
+        private ConnectionResponse CheckSendInvitationManual(LibNotifier.Mail mail, CalendarInfo calendarInfo, bool isIndivisual, string serverName)
         {
-            ConnectionRespone respone = new ConnectionRespone();
+            ConnectionResponse respone = new ConnectionResponse();
             try
             {
                 string[] emails = calendarInfo.EmailAddress.Split('@');
@@ -193,9 +193,9 @@ namespace MailSystem
             }
         }
 
-        private ConnectionRespone CheckSendInvitation(LibNotifier.Mail mail, bool isIndividual, ExchangeService exchangeService)
+        private ConnectionResponse CheckSendInvitation(LibNotifier.Mail mail, bool isIndividual, ExchangeService exchangeService)
         {
-            ConnectionRespone respone = new ConnectionRespone();
+            ConnectionResponse respone = new ConnectionResponse();
             respone.isSuccess = false;
             if (exchangeService != null)
             {
@@ -250,7 +250,7 @@ namespace MailSystem
         #region SendMeetingRequest
         public override bool SendMeetingRequest(AppointmentRequestItem item, CalendarInfo calendarInfo)
         {
-            ConnectionRespone conRespone = new ConnectionRespone();
+            ConnectionResponse conRespone = new ConnectionResponse();
             conRespone = CheckAuthForSendMeeting(item, calendarInfo);
             if (conRespone.isSuccess)
             {
@@ -266,10 +266,10 @@ namespace MailSystem
         }
 
         #region SendMeetingRequest
-        private ConnectionRespone CheckAuthForSendMeeting(AppointmentRequestItem item, CalendarInfo calendarInfo)
+        private ConnectionResponse CheckAuthForSendMeeting(AppointmentRequestItem item, CalendarInfo calendarInfo)
         {
 
-            ConnectionRespone respone = new ConnectionRespone();
+            ConnectionResponse respone = new ConnectionResponse();
             bool authServerIsExisted = !String.IsNullOrEmpty(calendarInfo.AuthServerName);
             string server = "";
             if (authServerIsExisted)
@@ -308,10 +308,10 @@ namespace MailSystem
             }
         }
 
-        private ConnectionRespone CheckSendMeetingWithAutoDiscover(AppointmentRequestItem item, CalendarInfo calendarInfo, string serverName)
+        private ConnectionResponse CheckSendMeetingWithAutoDiscover(AppointmentRequestItem item, CalendarInfo calendarInfo, string serverName)
         {
             string serverDiscover = "";
-            ConnectionRespone respone = new ConnectionRespone();
+            ConnectionResponse respone = new ConnectionResponse();
             ExchangeService autoDiscoverService = null;
             bool autodiscoverSuccess = false;
             try
@@ -348,9 +348,9 @@ namespace MailSystem
             return respone;
         }
 
-        private ConnectionRespone CheckSendMeetingManual(AppointmentRequestItem item, CalendarInfo calendarInfo, string serverName)
+        private ConnectionResponse CheckSendMeetingManual(AppointmentRequestItem item, CalendarInfo calendarInfo, string serverName)
         {
-            ConnectionRespone respone = new ConnectionRespone();
+            ConnectionResponse respone = new ConnectionResponse();
             try
             {
                 string[] emails = calendarInfo.EmailAddress.Split('@');
@@ -384,9 +384,9 @@ namespace MailSystem
             }
         }
 
-        private ConnectionRespone CheckSendMeeting(AppointmentRequestItem item, ExchangeService exchangeService)
+        private ConnectionResponse CheckSendMeeting(AppointmentRequestItem item, ExchangeService exchangeService)
         {
-            ConnectionRespone respone = new ConnectionRespone();
+            ConnectionResponse respone = new ConnectionResponse();
             respone.isSuccess = false;
             if (exchangeService != null)
             {

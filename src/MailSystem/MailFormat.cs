@@ -69,7 +69,7 @@ namespace MailSystem
 
             // Every user-supplied value (SenderName, Body, FolderNane, SenderEmailAddress) goes
             // through WebUtility.HtmlEncode before being spliced in, so markup in them shows as
-            // text. LogoRUL is inserted unencoded into a single-quoted src attribute, so it must
+            // text. LogoUrl is inserted unencoded into a single-quoted src attribute, so it must
             // not contain a single quote. The senders set it to "cid:welletra-logo" to point at
             // the inline attachment.
             str = @"<!DOCTYPE html PUBLIC '-//W3C//DTD XHTML 1.0 Transitional//EN' 'http://www.w3.org/TR/xhtml1/DTD/xhtml1-transitional.dtd'>
@@ -107,7 +107,7 @@ namespace MailSystem
                         <div id='mainpage'>
                         <div class='wrapper'>
                           <div>
-                            <div style='width:300px; height:247px; margin:0 auto;'><img src='" + mail.LogoRUL + @"' width='300' height='247' alt='Welletra' title='Welletra'/></div>
+                            <div style='width:300px; height:247px; margin:0 auto;'><img src='" + mail.LogoUrl + @"' width='300' height='247' alt='Welletra' title='Welletra'/></div>
                             <p style='font-size:17px; font-weight:bold; margin-top:36px;text-align: center;'>Hey, " + WebUtility.HtmlEncode(mail.SenderName) + @" has invited you to use Welletra!</p>
                             <p style='font-size:12px; color:#707070; text-align: center; font-style:italic; margin-top:18px'>Welletra is a scheduling tool that leverages the cloud to access real time common availability for meetings and calls, regardless of calendar platform or enterprise-system differences among invitees.</p>
                             </br><p style='margin-top:22px;text-align: center;'>“" + WebUtility.HtmlEncode(mail.Body) + @"”</p>
@@ -182,7 +182,7 @@ namespace MailSystem
                         <div id='mainpage'>
                         <div class='wrapper'>
                           <div>
-                            <div style='width:300px; height:247px; margin:0 auto;'><img src='" + mail.LogoRUL + @"' width='300' height='247' alt='Welletra' title='Welletra'/></div>
+                            <div style='width:300px; height:247px; margin:0 auto;'><img src='" + mail.LogoUrl + @"' width='300' height='247' alt='Welletra' title='Welletra'/></div>
                             <p style='font-size:17px; font-weight:bold; margin-top:36px;text-align: center;'>Hey, " + WebUtility.HtmlEncode(mail.SenderName) + @"!</p>
                              <p style='font-size:17px; font-weight:bold; margin-top:36px;text-align: center;'>Thank you for checking out Welletra!</p>
                             <p style='font-size:12px; color:#707070; text-align: center; font-style:italic; margin-top:18px'>Welletra is a scheduling tool that leverages the cloud to access real time common availability for meetings and calls, regardless of calendar platform or enterprise-system differences among invitees.</p>
@@ -247,7 +247,7 @@ namespace MailSystem
                         <div id='mainpage'>
                         <div class='wrapper'>
                           <div>
-                            <div style='width:300px; height:247px; margin:0 auto;'><img src='" + mail.LogoRUL + @"' width='300' height='247' alt='Welletra' title='Welletra'/></div>
+                            <div style='width:300px; height:247px; margin:0 auto;'><img src='" + mail.LogoUrl + @"' width='300' height='247' alt='Welletra' title='Welletra'/></div>
                             <p style='font-size:17px; font-weight:bold; margin-top:36px;text-align: center;'>" + WebUtility.HtmlEncode(mail.SenderName) + @" (" + WebUtility.HtmlEncode(mail.SenderEmailAddress) + @") has created an account with Welletra!!</p>
                             <p style='font-size:12px; color:#707070; text-align: center; font-style:italic; margin-top:18px'>Welletra is a scheduling tool that leverages the cloud to access real time common availability for meetings and calls, regardless of calendar platform or enterprise-system differences among invitees.</p>   
                             <p style='font-size:12px; color:#707070; text-align:left; font-style:italic; margin-top:50px; margin-bottom:20px;'>Copyright © 2012 Welletra, All rights reserved. </p>

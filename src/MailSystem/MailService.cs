@@ -49,14 +49,14 @@ namespace MailSystem
 
                 // The logo is read from the directory of the executing assembly, so
                 // Welletra-Logo.png must be deployed beside the DLL. If it is missing, no
-                // attachment is added and LogoRUL keeps whatever value the caller gave it.
+                // attachment is added and LogoUrl keeps whatever value the caller gave it.
                 string httpUrl = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                 string attachFpath = httpUrl + "\\" + "Welletra-Logo.png";
                 Attachment attachedLogoImage = null;
                 if (File.Exists(attachFpath))
                 {
                     attachedLogoImage = new Attachment(attachFpath);
-                    // The ContentId must match the "cid:welletra-logo" written into LogoRUL, or
+                    // The ContentId must match the "cid:welletra-logo" written into LogoUrl, or
                     // the img tag will not resolve to the attachment.
                     attachedLogoImage.ContentId = "welletra-logo";
                 }
@@ -77,9 +77,9 @@ namespace MailSystem
                         message.IsBodyHtml = true;
                         if (attachedLogoImage != null)
                         {
-                            // LogoRUL must be set before MailFormat runs, because the templates
+                            // LogoUrl must be set before MailFormat runs, because the templates
                             // read it while building the body.
-                            mail.LogoRUL = "cid:welletra-logo";
+                            mail.LogoUrl = "cid:welletra-logo";
                             // The same Attachment instance is added to every message in the list,
                             // so its stream is rewound for each one.
                             attachedLogoImage.ContentStream.Position = 0;
@@ -197,7 +197,7 @@ namespace MailSystem
                 {
                     Attachment attachedLogoImage = new Attachment(attachFpath);
                     attachedLogoImage.ContentId = "welletra-logo";
-                    mail.LogoRUL = "cid:welletra-logo";
+                    mail.LogoUrl = "cid:welletra-logo";
                     message.Attachments.Add(attachedLogoImage); ;
                 }
 

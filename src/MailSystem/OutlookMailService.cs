@@ -108,7 +108,7 @@ namespace MailSystem
                                     attachment.PropertyAccessor.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E", PR_ATTACH_CONTENT_ID);
                                     string curLogoUrl = "";
                                     curLogoUrl = string.Format("cid:{0}", PR_ATTACH_CONTENT_ID);
-                                    mail.LogoRUL = curLogoUrl;
+                                    mail.LogoUrl = curLogoUrl;
                                 }
                                 catch
                                 {

@@ -8,7 +8,7 @@ namespace WelletraController
     /// Authenticates against the server and stores the returned mail settings in WelletraSystem
     /// for later mail commands.
     /// </summary>
-    public class WelletraLogInCommand : AbstractCommand
+    public class WelletraLoginCommand : AbstractCommand
     {
         public string userId;
         public string password;

@@ -50,7 +50,7 @@ namespace WelletraController
             synchronizer = new AutoSynchronizer();
             // Logs go under the machine-wide application data folder, in a Welletra subfolder, so
             // every Windows user on the machine shares one log location.
-            ExceptionHandler.Logger.getInstance().initalize(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\Welletra");
+            ExceptionHandler.Logger.getInstance().initialize(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\Welletra");
         }
 
         /// <summary>
@@ -144,7 +144,7 @@ namespace WelletraController
 
         public void LoginToWelletraServer(string userId, string password, IObserver observer)
         {
-            WelletraLogInCommand command = new WelletraLogInCommand();
+            WelletraLoginCommand command = new WelletraLoginCommand();
             command.observer = observer;
             command.userId = userId;
             command.password = password;
@@ -614,7 +614,7 @@ namespace WelletraController
             return utility.GetCalendarListByType(type);
         }
 
-        public void UninitializeSettings() { utility.UnIntialize(); }
+        public void UninitializeSettings() { utility.Uninitialize(); }
         #endregion
 
         /// <summary>
