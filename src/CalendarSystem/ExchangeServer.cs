@@ -69,7 +69,7 @@ namespace CalendarSystem
             string authServer = "";
             ConnectionResponse ret = new ConnectionResponse();
             ExchangeService exchangeService = null;
-            bool isdiscovered = false;
+            bool isDiscovered = false;
 
             try
             {
@@ -83,7 +83,7 @@ namespace CalendarSystem
                     exchangeService.Credentials = new WebCredentials(calendarInfo.EmailAddress, calendarInfo.Password);
                     exchangeService.AutodiscoverUrl(calendarInfo.EmailAddress, RedirectionUrlValidationCallback);
                     authServer = exchangeService.Url.Host;
-                    isdiscovered = true;
+                    isDiscovered = true;
                 }
                 catch (Exception ex)
                 {
@@ -95,7 +95,7 @@ namespace CalendarSystem
             {
                 ret.Message = e.Message;
             }
-            if (isdiscovered)
+            if (isDiscovered)
             {
                 ret = CheckConnection(exchangeService, days);
                 ret.AuthServer = authServer;
@@ -114,10 +114,8 @@ namespace CalendarSystem
                 //check manual if not
                 string[] emailArray = calendarInfo.EmailAddress.Split('@');
                 string userNamefromEmail = emailArray[0];
-                ExchangeService exchangeService = null;
-
                 ServicePointManager.ServerCertificateValidationCallback = this.CertificateValidationCallback;
-                exchangeService = new ExchangeService(ExchangeVersion.Exchange2007_SP1);
+                ExchangeService exchangeService = new ExchangeService(ExchangeVersion.Exchange2007_SP1);
                 exchangeService.Credentials = new NetworkCredential(userNamefromEmail, calendarInfo.Password);
                 string exchangeLocation = "https://" + serverName + "/EWS/Exchange.asmx";
                 exchangeService.Url = new Uri(exchangeLocation);
@@ -146,11 +144,9 @@ namespace CalendarSystem
         {
             List<Appointment> retAppointmentList = new List<Appointment>();
 
-            ConnectionResponse ret = new ConnectionResponse();
-
             #region Check the connection
 
-            ret = CheckAuth(calendarInfo, days);
+            ConnectionResponse ret = CheckAuth(calendarInfo, days);
             if (ret.isSuccess)
             {
                 retAppointmentList = GetAppointments(ret.Appointment);
@@ -166,7 +162,7 @@ namespace CalendarSystem
 
         private List<Appointment> GetAppointments(FindItemsResults<Microsoft.Exchange.WebServices.Data.Appointment> appointmentList)
         {
-            List<Appointment> retAppointmenList = new List<Appointment>();
+            List<Appointment> retAppointmentList = new List<Appointment>();
             Appointment appointment;
             foreach (Microsoft.Exchange.WebServices.Data.Appointment item in appointmentList)
             {
@@ -179,7 +175,7 @@ namespace CalendarSystem
                     TimeSpan ts = appointment.EndTime.Subtract(appointment.StartTime);
                     appointment.Duration = (int)ts.TotalMinutes;
                     appointment.IsRecurring = item.IsRecurring;
-                    retAppointmenList.Add(appointment);
+                    retAppointmentList.Add(appointment);
                 }
                 catch (Exception e1)
                 {
@@ -187,7 +183,7 @@ namespace CalendarSystem
 
             }
 
-            return retAppointmenList;
+            return retAppointmentList;
         }
         private ConnectionResponse CheckConnection(ExchangeService exchangeService, int days)
         {

@@ -154,15 +154,15 @@ namespace CalendarSystem
 
                     if (appItem.IsRecurring)
                     {
-                        Outlook.RecurrencePattern orp = appItem.GetRecurrencePattern();
+                        Outlook.RecurrencePattern pattern = appItem.GetRecurrencePattern();
                         DateTime recStart = new DateTime(start.Year, start.Month, start.Day, appItem.Start.Hour, appItem.Start.Minute, appItem.Start.Second);
                         DateTime recEnd = new DateTime(end.Year, end.Month, end.Day, appItem.Start.Hour, appItem.Start.Minute, appItem.Start.Second);
                         AppointmentItem recItem = null;
-                        for (DateTime ix = recStart; ix <= recEnd; ix = ix.AddDays(1))
+                        for (DateTime day = recStart; day <= recEnd; day = day.AddDays(1))
                         {
                             try
                             {
-                                recItem = orp.GetOccurrence(ix);
+                                recItem = pattern.GetOccurrence(day);
 
                                 appointmentList.Add(this.GetAppointment(recItem));
                             }

@@ -187,8 +187,7 @@ namespace LibAppSettings
                 {
                     //add a new 
                     curFolder = new FolderInfo();
-                    string name = itemInfo.FullPath.Substring(1, (itemInfo.FullPath).Count() - 1);
-                    curFolder.FolderName = name;
+                    curFolder.FolderName = itemInfo.FullPath.Substring(1);
                     curFolder.Members = new List<FolderMember>();
                     folderList.Add(curFolder);
                 }

@@ -14,25 +14,21 @@ namespace MailSystem
     {
         public override bool SendInvitation(LibNotifier.Mail mail, CalendarInfo calendarInfo, bool isIndividual = true)
         {
-            ConnectionResponse conRespone = new ConnectionResponse();
-            conRespone = CheckAuthForSendInvitation(mail, calendarInfo, isIndividual);
-            if (conRespone.isSuccess)
+            ConnectionResponse connectionResponse = CheckAuthForSendInvitation(mail, calendarInfo, isIndividual);
+            if (connectionResponse.isSuccess)
             {
-                calendarInfo.AuthServerName = conRespone.AuthServer;
+                calendarInfo.AuthServerName = connectionResponse.AuthServer;
             }
-            return conRespone.isSuccess;
+            return connectionResponse.isSuccess;
         }
 
-        private bool SendInvitation(ExchangeService exchangeService, LibNotifier.Mail mail, List<string> receipents)
+        private bool SendInvitation(ExchangeService exchangeService, LibNotifier.Mail mail, List<string> recipients)
         {
             try
             {
 
                 EmailMessage emailMsg = new EmailMessage(exchangeService);
                 emailMsg.Subject = mail.Subject;
-
-                string s = "";
-                MailFormat f = new MailFormat();
 
                 string curPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
                 string file = curPath + "\\Welletra-Logo.png";
@@ -44,8 +40,7 @@ namespace MailSystem
                     mail.LogoUrl = "cid:welletra-logo";
                 }
 
-                s = f.MailMessage(mail);
-                emailMsg.Body = s;
+                emailMsg.Body = new MailFormat().MailMessage(mail);
                 emailMsg.Body.BodyType = BodyType.HTML;
 
                 if (!String.IsNullOrEmpty(mail.Attachment))
@@ -53,7 +48,7 @@ namespace MailSystem
                     emailMsg.Attachments.AddFileAttachment(mail.Attachment);
         
                 }
-                foreach (string to in receipents)
+                foreach (string to in recipients)
                 {
                     if(!String.IsNullOrEmpty(to))
                         emailMsg.ToRecipients.Add(to);
@@ -71,7 +66,7 @@ namespace MailSystem
         #region SendInvitation
         private ConnectionResponse CheckAuthForSendInvitation(LibNotifier.Mail mail, CalendarInfo calendarInfo, bool isIndividual)
         {
-            ConnectionResponse respone = new ConnectionResponse();
+            ConnectionResponse response = new ConnectionResponse();
             bool authServerIsExisted = !String.IsNullOrEmpty(calendarInfo.AuthServerName);
             string server = "";
             if (authServerIsExisted)
@@ -82,45 +77,43 @@ namespace MailSystem
             if (!authServerIsExisted)
             {
 
-                respone = CheckSendInvitationWithAutoDiscover(mail, calendarInfo,isIndividual, server);
-                if (respone.isSuccess)
+                response = CheckSendInvitationWithAutoDiscover(mail, calendarInfo,isIndividual, server);
+                if (response.isSuccess)
                 {
-                    return respone;
+                    return response;
                 }
                 else
                 {
-                    respone = CheckSendInvitationManual(mail, calendarInfo, isIndividual, server);
-                    respone.AuthServer = server;
-                    return respone;
+                    response = CheckSendInvitationManual(mail, calendarInfo, isIndividual, server);
+                    response.AuthServer = server;
+                    return response;
                 }
             }
             else
             {
-                respone = CheckSendInvitationManual(mail, calendarInfo, isIndividual, server);
-                if (respone.isSuccess)
+                response = CheckSendInvitationManual(mail, calendarInfo, isIndividual, server);
+                if (response.isSuccess)
                 {
-                    respone.AuthServer = server;
-                    return respone;
+                    response.AuthServer = server;
+                    return response;
                 }
                 else
                 {
-                    respone = CheckSendInvitationWithAutoDiscover(mail, calendarInfo, isIndividual, server);
-                    return respone;
+                    response = CheckSendInvitationWithAutoDiscover(mail, calendarInfo, isIndividual, server);
+                    return response;
                 }
             }
         }
 
-        private ConnectionResponse CheckSendInvitationWithAutoDiscover(LibNotifier.Mail mail, CalendarInfo calendarInfo, bool isIndivisual, string serverName)
+        private ConnectionResponse CheckSendInvitationWithAutoDiscover(LibNotifier.Mail mail, CalendarInfo calendarInfo, bool isIndividual, string serverName)
         {
             string serverDiscover = "";
-            ConnectionResponse respone = new ConnectionResponse();
+            ConnectionResponse response = new ConnectionResponse();
             ExchangeService autoDiscoverService = null;
             bool autodiscoverSuccess = false;
             try
             {
-                ServicePointManager.ServerCertificateValidationCallback = new
-               System.Net.Security.RemoteCertificateValidationCallback(
-               CertificateValidationCallback);
+                ServicePointManager.ServerCertificateValidationCallback = CertificateValidationCallback;
                 autoDiscoverService = new ExchangeService(ExchangeVersion.Exchange2007_SP1);
                 try
                 {
@@ -131,23 +124,23 @@ namespace MailSystem
                 }
                 catch (Exception ex)
                 {
-                    respone.Message = ex.Message;
+                    response.Message = ex.Message;
                 }
             }
             catch (Exception ex)
             {
-                respone.Message = ex.Message;
+                response.Message = ex.Message;
             }
 
             if (autodiscoverSuccess)
             {
-                respone = CheckSendInvitation(mail, isIndivisual, autoDiscoverService);
-                respone.AuthServer = serverDiscover;
+                response = CheckSendInvitation(mail, isIndividual, autoDiscoverService);
+                response.AuthServer = serverDiscover;
             }
             else
-                respone.isSuccess = false;
+                response.isSuccess = false;
 
-            return respone;
+            return response;
         }
 
         private class ConnectionResponse
@@ -158,45 +151,42 @@ namespace MailSystem
             public string AuthServer { get; set; }
         }
 
-        private ConnectionResponse CheckSendInvitationManual(LibNotifier.Mail mail, CalendarInfo calendarInfo, bool isIndivisual, string serverName)
+        private ConnectionResponse CheckSendInvitationManual(LibNotifier.Mail mail, CalendarInfo calendarInfo, bool isIndividual, string serverName)
         {
-            ConnectionResponse respone = new ConnectionResponse();
+            ConnectionResponse response = new ConnectionResponse();
             try
             {
                 string[] emails = calendarInfo.EmailAddress.Split('@');
                 string username = emails[0];
-                ExchangeService ewsService = null;
-                ServicePointManager.ServerCertificateValidationCallback = new
-               System.Net.Security.RemoteCertificateValidationCallback(
-               CertificateValidationCallback);
-                ewsService = new ExchangeService(ExchangeVersion.Exchange2007_SP1);
+                ServicePointManager.ServerCertificateValidationCallback = CertificateValidationCallback;
+                ExchangeService ewsService = new ExchangeService(ExchangeVersion.Exchange2007_SP1);
                 ewsService.Credentials = new NetworkCredential(username, calendarInfo.Password);
                 string mailServerAddress = String.Format(@"https://{0}/EWS/Exchange.asmx", serverName);
                 ewsService.Url = new Uri(mailServerAddress);
-                respone.AuthServer = serverName;
+                response.AuthServer = serverName;
 
-                respone = CheckSendInvitation(mail, isIndivisual, ewsService);
-                if (respone.isSuccess)
-                    return respone;
+                response = CheckSendInvitation(mail, isIndividual, ewsService);
+                if (response.isSuccess)
+                    return response;
 
                 ewsService.Credentials = new NetworkCredential(calendarInfo.EmailAddress, calendarInfo.Password);
 
-                respone = CheckSendInvitation(mail, isIndivisual, ewsService);
+                response = CheckSendInvitation(mail, isIndividual, ewsService);
 
-                return respone;
+                return response;
             }
             catch (Exception ex)
             {
-                respone.isSuccess = false;
-                respone.Message = ex.Message;
-                return respone;
+                response.isSuccess = false;
+                response.Message = ex.Message;
+                return response;
             }
         }
 
         private ConnectionResponse CheckSendInvitation(LibNotifier.Mail mail, bool isIndividual, ExchangeService exchangeService)
         {
-            ConnectionResponse respone = new ConnectionResponse();
-            respone.isSuccess = false;
+            ConnectionResponse response = new ConnectionResponse();
+            response.isSuccess = false;
             if (exchangeService != null)
             {
                 try
@@ -207,14 +197,14 @@ namespace MailSystem
                     {
                         if (exchangeService != null)
                         {
-                            List<string> receipents = mail.ReceiverEmailAddressList;
+                            List<string> recipients = mail.ReceiverEmailAddressList;
                             if (isIndividual)
                             {
-                                foreach (string to in receipents)
+                                foreach (string to in recipients)
                                 {
-                                    List<string> sigleReceipent = new List<string>();
-                                    sigleReceipent.Add(to);
-                                    bool sendResult = SendInvitation(exchangeService, mail, sigleReceipent);
+                                    List<string> singleRecipient = new List<string>();
+                                    singleRecipient.Add(to);
+                                    bool sendResult = SendInvitation(exchangeService, mail, singleRecipient);
                                     if (sendResult)
                                         result = true;
                                     else
@@ -223,11 +213,11 @@ namespace MailSystem
                                         break;
                                     }
                                 }
-                                respone.isSuccess = result;
+                                response.isSuccess = result;
                             }
                             else
                             {
-                                respone.isSuccess = SendInvitation(exchangeService, mail, receipents);
+                                response.isSuccess = SendInvitation(exchangeService, mail, recipients);
                             }
                         }
                     }
@@ -242,7 +232,7 @@ namespace MailSystem
                 }
             }
 
-            return respone;
+            return response;
 
         }
         #endregion
@@ -250,13 +240,12 @@ namespace MailSystem
         #region SendMeetingRequest
         public override bool SendMeetingRequest(AppointmentRequestItem item, CalendarInfo calendarInfo)
         {
-            ConnectionResponse conRespone = new ConnectionResponse();
-            conRespone = CheckAuthForSendMeeting(item, calendarInfo);
-            if (conRespone.isSuccess)
+            ConnectionResponse connectionResponse = CheckAuthForSendMeeting(item, calendarInfo);
+            if (connectionResponse.isSuccess)
             {
-                calendarInfo.AuthServerName = conRespone.AuthServer;
+                calendarInfo.AuthServerName = connectionResponse.AuthServer;
             }
-            return conRespone.isSuccess;
+            return connectionResponse.isSuccess;
         }
         #endregion
 
@@ -269,7 +258,7 @@ namespace MailSystem
         private ConnectionResponse CheckAuthForSendMeeting(AppointmentRequestItem item, CalendarInfo calendarInfo)
         {
 
-            ConnectionResponse respone = new ConnectionResponse();
+            ConnectionResponse response = new ConnectionResponse();
             bool authServerIsExisted = !String.IsNullOrEmpty(calendarInfo.AuthServerName);
             string server = "";
             if (authServerIsExisted)
@@ -280,30 +269,30 @@ namespace MailSystem
             if (!authServerIsExisted)
             {
 
-                respone = CheckSendMeetingWithAutoDiscover(item, calendarInfo, server);
-                if (respone.isSuccess)
+                response = CheckSendMeetingWithAutoDiscover(item, calendarInfo, server);
+                if (response.isSuccess)
                 {
-                    return respone;
+                    return response;
                 }
                 else
                 {
-                    respone = CheckSendMeetingManual(item, calendarInfo, server);
-                    respone.AuthServer = server;
-                    return respone;
+                    response = CheckSendMeetingManual(item, calendarInfo, server);
+                    response.AuthServer = server;
+                    return response;
                 }
             }
             else
             {
-                respone = CheckSendMeetingManual(item, calendarInfo, server);
-                if (respone.isSuccess)
+                response = CheckSendMeetingManual(item, calendarInfo, server);
+                if (response.isSuccess)
                 {
-                    respone.AuthServer = server;
-                    return respone;
+                    response.AuthServer = server;
+                    return response;
                 }
                 else
                 {
-                    respone = CheckSendMeetingWithAutoDiscover(item, calendarInfo, server);
-                    return respone;
+                    response = CheckSendMeetingWithAutoDiscover(item, calendarInfo, server);
+                    return response;
                 }
             }
         }
@@ -311,14 +300,12 @@ namespace MailSystem
         private ConnectionResponse CheckSendMeetingWithAutoDiscover(AppointmentRequestItem item, CalendarInfo calendarInfo, string serverName)
         {
             string serverDiscover = "";
-            ConnectionResponse respone = new ConnectionResponse();
+            ConnectionResponse response = new ConnectionResponse();
             ExchangeService autoDiscoverService = null;
             bool autodiscoverSuccess = false;
             try
             {
-                ServicePointManager.ServerCertificateValidationCallback = new
-               System.Net.Security.RemoteCertificateValidationCallback(
-               CertificateValidationCallback);
+                ServicePointManager.ServerCertificateValidationCallback = CertificateValidationCallback;
                 autoDiscoverService = new ExchangeService(ExchangeVersion.Exchange2007_SP1);
                 try
                 {
@@ -329,65 +316,62 @@ namespace MailSystem
                 }
                 catch (Exception ex)
                 {
-                    respone.Message = ex.Message;
+                    response.Message = ex.Message;
                 }
             }
             catch (Exception ex)
             {
-                respone.Message = ex.Message;
+                response.Message = ex.Message;
             }
 
             if (autodiscoverSuccess)
             {
-                respone = CheckSendMeeting(item, autoDiscoverService);
-                respone.AuthServer = serverDiscover;
+                response = CheckSendMeeting(item, autoDiscoverService);
+                response.AuthServer = serverDiscover;
             }
             else
-                respone.isSuccess = false;
+                response.isSuccess = false;
 
-            return respone;
+            return response;
         }
 
         private ConnectionResponse CheckSendMeetingManual(AppointmentRequestItem item, CalendarInfo calendarInfo, string serverName)
         {
-            ConnectionResponse respone = new ConnectionResponse();
+            ConnectionResponse response = new ConnectionResponse();
             try
             {
                 string[] emails = calendarInfo.EmailAddress.Split('@');
                 string username = emails[0];
-                ExchangeService ewsService = null;
-                ServicePointManager.ServerCertificateValidationCallback = new
-               System.Net.Security.RemoteCertificateValidationCallback(
-               CertificateValidationCallback);
-                ewsService = new ExchangeService(ExchangeVersion.Exchange2007_SP1);
+                ServicePointManager.ServerCertificateValidationCallback = CertificateValidationCallback;
+                ExchangeService ewsService = new ExchangeService(ExchangeVersion.Exchange2007_SP1);
                 ewsService.Credentials = new NetworkCredential(username, calendarInfo.Password);
                 string mailServerAddress = String.Format(@"https://{0}/EWS/Exchange.asmx", serverName);
                 ewsService.Url = new Uri(mailServerAddress);
-                respone.AuthServer = serverName;
+                response.AuthServer = serverName;
 
                
-                respone = CheckSendMeeting(item, ewsService);
-                if (respone.isSuccess)
-                    return respone;
+                response = CheckSendMeeting(item, ewsService);
+                if (response.isSuccess)
+                    return response;
 
                 ewsService.Credentials = new NetworkCredential(calendarInfo.EmailAddress, calendarInfo.Password);
 
-                respone = CheckSendMeeting(item, ewsService);
+                response = CheckSendMeeting(item, ewsService);
 
-                return respone;
+                return response;
             }
             catch (Exception ex)
             {
-                respone.isSuccess = false;
-                respone.Message = ex.Message;
-                return respone;
+                response.isSuccess = false;
+                response.Message = ex.Message;
+                return response;
             }
         }
 
         private ConnectionResponse CheckSendMeeting(AppointmentRequestItem item, ExchangeService exchangeService)
         {
-            ConnectionResponse respone = new ConnectionResponse();
-            respone.isSuccess = false;
+            ConnectionResponse response = new ConnectionResponse();
+            response.isSuccess = false;
             if (exchangeService != null)
             {
                 try
@@ -411,18 +395,17 @@ namespace MailSystem
                     }
 
                     appointment.Save(SendInvitationsMode.SendToNone);
-                    string receipent = item.RequiredAttendees;
-                    string[] receipents = receipent.Split(';');
-                    foreach (string to in receipents)
+                    string[] recipients = item.RequiredAttendees.Split(';');
+                    foreach (string to in recipients)
                     {
-                        string ato = to.Trim();
-                        if (!String.IsNullOrEmpty(ato))
+                        string address = to.Trim();
+                        if (!String.IsNullOrEmpty(address))
                         {
-                            appointment.RequiredAttendees.Add(ato);
+                            appointment.RequiredAttendees.Add(address);
                         }
                     }
                     appointment.Update(ConflictResolutionMode.AlwaysOverwrite, SendInvitationsOrCancellationsMode.SendToAllAndSaveCopy);
-                    respone.isSuccess = true;
+                    response.isSuccess = true;
                 }
                 catch
                 {
@@ -430,7 +413,7 @@ namespace MailSystem
                 }
             }
 
-            return respone;
+            return response;
 
         }
 

@@ -54,8 +54,7 @@ namespace MailSystem
         /// <returns></returns>
         private string GetGeneralBody(Mail mail)
         {
-            string str = mail.Body;
-            return str;
+            return mail.Body;
         }
 
         /// <summary>
@@ -65,14 +64,12 @@ namespace MailSystem
         /// <returns></returns>
         private string GetInvitationBody(Mail mail)
         {
-            string str = "";
-
             // Every user-supplied value (SenderName, Body, FolderNane, SenderEmailAddress) goes
             // through WebUtility.HtmlEncode before being spliced in, so markup in them shows as
             // text. LogoUrl is inserted unencoded into a single-quoted src attribute, so it must
             // not contain a single quote. The senders set it to "cid:welletra-logo" to point at
             // the inline attachment.
-            str = @"<!DOCTYPE html PUBLIC '-//W3C//DTD XHTML 1.0 Transitional//EN' 'http://www.w3.org/TR/xhtml1/DTD/xhtml1-transitional.dtd'>
+            return @"<!DOCTYPE html PUBLIC '-//W3C//DTD XHTML 1.0 Transitional//EN' 'http://www.w3.org/TR/xhtml1/DTD/xhtml1-transitional.dtd'>
                         <html xmlns='http://www.w3.org/1999/xhtml'>
                         <head>
                         <meta http-equiv='Content-Type' content='text/html; charset=utf-8' />
@@ -122,7 +119,6 @@ namespace MailSystem
                         </div>
                         </body>
                         </html>";
-            return str;
         }
 
         /// <summary>
@@ -132,8 +128,7 @@ namespace MailSystem
         /// <returns></returns>
         private string GetErrorBody(Mail mail)
         {
-            string str = mail.Body;
-            return str;
+            return mail.Body;
         }
 
         /// <summary>
@@ -143,11 +138,9 @@ namespace MailSystem
         /// <returns></returns>
         private string GetUserNotificationBody(Mail mail)
         {
-            string str = "";
-
             // Same shell and logo slot as the invitation template. Only SenderName is inserted
             // here, so the greeting addresses the person the notice is sent about.
-            str = @"<!DOCTYPE html PUBLIC '-//W3C//DTD XHTML 1.0 Transitional//EN' 'http://www.w3.org/TR/xhtml1/DTD/xhtml1-transitional.dtd'>
+            return @"<!DOCTYPE html PUBLIC '-//W3C//DTD XHTML 1.0 Transitional//EN' 'http://www.w3.org/TR/xhtml1/DTD/xhtml1-transitional.dtd'>
                         <html xmlns='http://www.w3.org/1999/xhtml'>
                         <head>
                         <meta http-equiv='Content-Type' content='text/html; charset=utf-8' />
@@ -198,7 +191,6 @@ namespace MailSystem
                         </div>
                         </body>
                         </html>";
-            return str;
         }
 
         /// <summary>
@@ -208,11 +200,9 @@ namespace MailSystem
         /// <returns></returns>
         private string GetAdminNotificationBody(Mail mail)
         {
-            string str = "";
-
             // Reports SenderName and SenderEmailAddress, both HTML-encoded, so admins see who
             // created the account. No other Mail fields are read.
-            str = @"<!DOCTYPE html PUBLIC '-//W3C//DTD XHTML 1.0 Transitional//EN' 'http://www.w3.org/TR/xhtml1/DTD/xhtml1-transitional.dtd'>
+            return @"<!DOCTYPE html PUBLIC '-//W3C//DTD XHTML 1.0 Transitional//EN' 'http://www.w3.org/TR/xhtml1/DTD/xhtml1-transitional.dtd'>
                         <html xmlns='http://www.w3.org/1999/xhtml'>
                         <head>
                         <meta http-equiv='Content-Type' content='text/html; charset=utf-8' />
@@ -255,7 +245,6 @@ namespace MailSystem
                         </div>
                         </body>
                         </html>";
-            return str;
         }
     }
 }

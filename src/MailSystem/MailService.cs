@@ -50,12 +50,12 @@ namespace MailSystem
                 // The logo is read from the directory of the executing assembly, so
                 // Welletra-Logo.png must be deployed beside the DLL. If it is missing, no
                 // attachment is added and LogoUrl keeps whatever value the caller gave it.
-                string httpUrl = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                string attachFpath = httpUrl + "\\" + "Welletra-Logo.png";
+                string assemblyFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                string logoPath = assemblyFolder + "\\" + "Welletra-Logo.png";
                 Attachment attachedLogoImage = null;
-                if (File.Exists(attachFpath))
+                if (File.Exists(logoPath))
                 {
-                    attachedLogoImage = new Attachment(attachFpath);
+                    attachedLogoImage = new Attachment(logoPath);
                     // The ContentId must match the "cid:welletra-logo" written into LogoUrl, or
                     // the img tag will not resolve to the attachment.
                     attachedLogoImage.ContentId = "welletra-logo";
@@ -85,10 +85,7 @@ namespace MailSystem
                             attachedLogoImage.ContentStream.Position = 0;
                             message.Attachments.Add(attachedLogoImage);
                         }
-                        string finalMessage = "";
-                        MailFormat mailFormat = new MailFormat();
-                        finalMessage = mailFormat.MailMessage(mail);
-                        message.Body = finalMessage;
+                        message.Body = new MailFormat().MailMessage(mail);
 
                         message.To.Clear();
                         // A null recipient list leaves To empty, so that message fails at Send and
@@ -191,27 +188,24 @@ namespace MailSystem
                 message.Subject = mail.Subject;
                 message.IsBodyHtml = true;
 
-                string httpUrl = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                string attachFpath = httpUrl + "\\" + "Welletra-Logo.png";
-                if (File.Exists(attachFpath))
+                string assemblyFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                string logoPath = assemblyFolder + "\\" + "Welletra-Logo.png";
+                if (File.Exists(logoPath))
                 {
-                    Attachment attachedLogoImage = new Attachment(attachFpath);
+                    Attachment attachedLogoImage = new Attachment(logoPath);
                     attachedLogoImage.ContentId = "welletra-logo";
                     mail.LogoUrl = "cid:welletra-logo";
-                    message.Attachments.Add(attachedLogoImage); ;
+                    message.Attachments.Add(attachedLogoImage);
                 }
 
-                string finalMessage = "";
-                MailFormat mailFormat = new MailFormat();
-                finalMessage = mailFormat.MailMessage(mail);
-                message.Body = finalMessage;
+                message.Body = new MailFormat().MailMessage(mail);
 
                 // mail.Attachment is treated as a file path. A missing file throws, which is
                 // caught below and returns false before anything is sent.
                 if (!string.IsNullOrEmpty(mail.Attachment))
                 {
-                    Attachment attch = new Attachment(mail.Attachment);
-                    message.Attachments.Add(attch);
+                    Attachment attachment = new Attachment(mail.Attachment);
+                    message.Attachments.Add(attachment);
                 }
                 if (isIndividual)
                 {
@@ -269,11 +263,11 @@ namespace MailSystem
                     // Attendees come from one semicolon-separated string. Blank entries, such as
                     // the one after a trailing ";", are skipped. A null RequiredAttendees throws
                     // and returns false.
-                    string[] rqAttendees = item.RequiredAttendees.Split(';');
-                    for (int i = 0; i < rqAttendees.Count(); i++)
+                    string[] attendees = item.RequiredAttendees.Split(';');
+                    for (int i = 0; i < attendees.Length; i++)
                     {
-                        string address = rqAttendees[i].Trim();
-                        if (!string.IsNullOrEmpty(rqAttendees[i].Trim()))
+                        string address = attendees[i].Trim();
+                        if (!string.IsNullOrEmpty(address))
                         {
                             Google.GData.Extensions.Who attendee = new Google.GData.Extensions.Who();
                             // Both Rel and Email are set to the address.

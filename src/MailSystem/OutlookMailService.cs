@@ -37,12 +37,12 @@ namespace MailSystem
         {
             Microsoft.Office.Interop.Outlook.Application outlookInst = null;
 
-            int tryCreative = 0;
-            while (tryCreative < 20)
+            int retryCount = 0;
+            while (retryCount < 20)
             {
 
                 outlookInst = CreateOutlookInstance();
-                tryCreative++;
+                retryCount++;
                 if (outlookInst != null)
                     break;
                 try
@@ -93,8 +93,8 @@ namespace MailSystem
                 {
                     if (isIndividual)
                     {
-                        List<string> mailAddresss = mail.ReceiverEmailAddressList;
-                        foreach (string address in mailAddresss)
+                        List<string> mailAddresses = mail.ReceiverEmailAddressList;
+                        foreach (string address in mailAddresses)
                         {
                             MailItem mailItem = (MailItem)outlookInst.CreateItem(Microsoft.Office.Interop.Outlook.OlItemType.olMailItem);
                             mailItem.SendUsingAccount = outlookAccount;
@@ -106,9 +106,7 @@ namespace MailSystem
                                     Microsoft.Office.Interop.Outlook.Attachment attachment = mailItem.Attachments.Add(file, Microsoft.Office.Interop.Outlook.OlAttachmentType.olEmbeddeditem, null, "Some image display name");
                                     string PR_ATTACH_CONTENT_ID = "welletra.png";
                                     attachment.PropertyAccessor.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E", PR_ATTACH_CONTENT_ID);
-                                    string curLogoUrl = "";
-                                    curLogoUrl = string.Format("cid:{0}", PR_ATTACH_CONTENT_ID);
-                                    mail.LogoUrl = curLogoUrl;
+                                    mail.LogoUrl = string.Format("cid:{0}", PR_ATTACH_CONTENT_ID);
                                 }
                                 catch
                                 {
@@ -116,20 +114,17 @@ namespace MailSystem
                                 }
 
                             }
-                            string s = "";
-                            MailFormat f = new MailFormat();
-                            s = f.MailMessage(mail);
-                            mailItem.HTMLBody = s;
+                            mailItem.HTMLBody = new MailFormat().MailMessage(mail);
 
                             
 
                             if (!String.IsNullOrEmpty(mail.Attachment))
                             {
-                                string diplayname = "Attachment";
-                                int attachmentPosition = (int)(mailItem.Body.Length + 1);
+                                string displayName = "Attachment";
+                                int attachmentPosition = mailItem.Body.Length + 1;
                                 int olByValue = 1;
 
-                                mailItem.Attachments.Add(mail.Attachment, (object)olByValue, (object)attachmentPosition, diplayname);
+                                mailItem.Attachments.Add(mail.Attachment, olByValue, attachmentPosition, displayName);
                             }
                             mailItem.Subject = mail.Subject;
                             Recipients recipients = mailItem.Recipients;
@@ -160,18 +155,18 @@ namespace MailSystem
 
                         if (!String.IsNullOrEmpty(mail.Attachment))
                         {
-                            string diplayname = "Attachment";
-                            int attachmentPosition = (int)(mailItem.Body.Length + 1);
+                            string displayName = "Attachment";
+                            int attachmentPosition = mailItem.Body.Length + 1;
                             int olByValue = 1;
 
-                            mailItem.Attachments.Add(mail.Attachment, (object)olByValue, (object)attachmentPosition, diplayname);
+                            mailItem.Attachments.Add(mail.Attachment, olByValue, attachmentPosition, displayName);
                         }
 
                         mailItem.Subject = mail.Subject;
                         Recipients recipients = mailItem.Recipients;
-                        List<string> mailReceipents = mail.ReceiverEmailAddressList;
+                        List<string> mailRecipients = mail.ReceiverEmailAddressList;
                         Recipient recipient = null;
-                        foreach (string address in mailReceipents)
+                        foreach (string address in mailRecipients)
                         {
                             recipient = recipients.Add(address);
                             recipient.Resolve();
@@ -228,16 +223,16 @@ namespace MailSystem
                 appointmentItem.End = appointmentRequestItem.EndTime;
                 appointmentItem.ReminderSet = appointmentRequestItem.ReminderSet;
                 appointmentItem.ReminderMinutesBeforeStart = appointmentRequestItem.ReminderMinutesBeforeStart;
-                appointmentItem.Importance = (Microsoft.Office.Interop.Outlook.OlImportance)(appointmentRequestItem.Importance == AppointmentImportance.High ? OlImportance.olImportanceHigh : (appointmentRequestItem.Importance == AppointmentImportance.Low ? OlImportance.olImportanceLow : OlImportance.olImportanceNormal));
+                appointmentItem.Importance = appointmentRequestItem.Importance == AppointmentImportance.High ? OlImportance.olImportanceHigh : (appointmentRequestItem.Importance == AppointmentImportance.Low ? OlImportance.olImportanceLow : OlImportance.olImportanceNormal);
                 appointmentItem.MeetingStatus = Microsoft.Office.Interop.Outlook.OlMeetingStatus.olMeeting;
                 //attachment
                 if (!String.IsNullOrEmpty(appointmentRequestItem.AttachmentPath))
                 {
-                    string diplayname = "Attachment";
+                    string displayName = "Attachment";
                     int attachmentPosition = 0;
                     int olByValue = 1;
 
-                    appointmentItem.Attachments.Add(appointmentRequestItem.AttachmentPath, (object)olByValue, (object)attachmentPosition, diplayname);
+                    appointmentItem.Attachments.Add(appointmentRequestItem.AttachmentPath, olByValue, attachmentPosition, displayName);
                 }
 
                 appointmentItem.RequiredAttendees = appointmentRequestItem.RequiredAttendees; 

@@ -214,7 +214,7 @@ namespace Welletra
         private void TextBoxSearch_KeyPressed(object sender, KeyPressEventArgs e)
         {
             // check for a enter key press
-            if (e.KeyChar == (char)13)
+            if (e.KeyChar == (char)Keys.Enter)
             {
                 // Stop the character from being entered into the control since enter was pressed
                 e.Handled = true;

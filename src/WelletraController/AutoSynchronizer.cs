@@ -140,7 +140,7 @@ namespace WelletraController
 
                 if (appointments != null)
                 {
-                    slots = appointments.Select<Appointment, TimeSlot>(m => new TimeSlot() { StartTime = m.StartTime, EndTime = m.EndTime }).ToList<TimeSlot>();
+                    slots = appointments.Select(m => new TimeSlot() { StartTime = m.StartTime, EndTime = m.EndTime }).ToList();
                 }
 
                 WelletraSystem.Instance().SetAppointmentList(slots);
@@ -153,12 +153,10 @@ namespace WelletraController
                 WelletraSystem.Instance().RemovedGroupList = null;
 
                 List<string> groupNameList = new List<string>();
-                List<FolderInfo> selectedFolders = new List<FolderInfo>();
-                selectedFolders = userSettings.FolderInfos.Where(f => f.IsSelected == true).ToList();
+                List<FolderInfo> selectedFolders = userSettings.FolderInfos.Where(f => f.IsSelected == true).ToList();
                 if (selectedFolders != null && selectedFolders.Count > 0)
                 {
-                    int count = 0;
-                    count = selectedFolders.Count;
+                    int count = selectedFolders.Count;
 
                     for (int i = 0; i < count; i++)
                     {
@@ -244,10 +242,10 @@ namespace WelletraController
 
         private void SendErrorReport(String errorMessage)
         {
-            MailSettings ms = WelletraSystem.Instance().MailSettings;
+            MailSettings mailSettings = WelletraSystem.Instance().MailSettings;
 
             // Error mail is sent only when mail settings have been configured.
-            if (ms == null) { return; }
+            if (mailSettings == null) { return; }
 
             WelletraSystem.Instance().SendErrorMail(errorMessage);
         }

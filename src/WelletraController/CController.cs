@@ -45,7 +45,7 @@ namespace WelletraController
             catch (Exception ex)
             {
             }
-            return (0);
+            return 0;
         }
 
         private void RunThread(object sender, DoWorkEventArgs e)
@@ -56,16 +56,16 @@ namespace WelletraController
                 {
                     // The observer is captured before Execute so it can be passed to the
                     // completion handler as the result.
-                    IObserver OB = command.observer;
+                    IObserver observer = command.observer;
                     command.Execute();
-                    e.Result = OB;
+                    e.Result = observer;
                 }
             }
-            catch (Exception Error)
+            catch (Exception error)
             {
                 // Rethrowing makes e.Result unavailable, so the completion handler gets no
                 // observer and no notify happens.
-                throw Error;
+                throw error;
             }
         }
 
@@ -77,12 +77,12 @@ namespace WelletraController
             WelletraSystem.Instance().Initialize();
             if (e.Error == null && e.Result != null && e.Result is IObserver)
             {
-                IObserver OB = (IObserver)e.Result;
+                IObserver observer = (IObserver)e.Result;
 
                 // The observer must also implement IProgress, or the next call throws a null
                 // reference.
-                IProgress ip = OB as IProgress;
-                ip.notifyComplete(null);
+                IProgress progress = observer as IProgress;
+                progress.notifyComplete(null);
             }
         }
     }

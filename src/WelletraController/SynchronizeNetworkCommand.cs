@@ -30,11 +30,10 @@ namespace WelletraController
 				Int32 syncGroupCount = 0;
                 UserSettings userSettings = WelletraSystem.Instance().GetUserSettings();
                 String userEmailAddress = userSettings.DropboxEmailAddress;
-                List<Int32> groupList = new List<int>();
                 
                 // The selected group list is a set of indexes into sharedList; a null or empty
                 // list skips the sync loop.
-                groupList = WelletraSystem.Instance().SelectedGroupList;
+                List<Int32> groupList = WelletraSystem.Instance().SelectedGroupList;
 
                 if (groupList != null && groupList.Count > 0)
                 {
@@ -99,24 +98,22 @@ namespace WelletraController
                         availabilityDatabase = dropBox.UpdateAvailabilityDatabase(currentMemberInfo, availabilityDatabase);
 
 						check = SystemStatus.Instance().Check;
-						Boolean isSynchornized = dropBox.UploadAvailabilityInformation(sharedItemInfo.FullPath, availabilityDatabase, userSettings);
+						Boolean isSynchronized = dropBox.UploadAvailabilityInformation(sharedItemInfo.FullPath, availabilityDatabase, userSettings);
 						
 						// groupCount counts every group processed, and syncGroupCount only the
 						// ones whose upload returned true; for example, 3 selected and 2 uploaded
 						// gives 3 and 2.
 						groupCount++;
 						check = SystemStatus.Instance().Check;
-						if (isSynchornized)
+						if (isSynchronized)
 						{
 							syncGroupCount++;
 						}
                     }
                 }
-                List<Int32> removeGroupList = new List<int>();
-
                 // Removed groups are only changed when a database already exists there; the user's
                 // entry is deleted from it and the result is uploaded.
-                removeGroupList = WelletraSystem.Instance().RemovedGroupList;
+                List<Int32> removeGroupList = WelletraSystem.Instance().RemovedGroupList;
                 if (removeGroupList != null && removeGroupList.Count > 0)
                 {
                     foreach (Int32 selectedIndex in removeGroupList)

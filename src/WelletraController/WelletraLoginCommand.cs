@@ -19,7 +19,7 @@ namespace WelletraController
             {
                 UserService service = new UserService();
                 service.Attach(observer);
-                WelletraLoginResponse WelletraLoginResponse = new WelletraLoginResponse();
+                WelletraLoginResponse loginResponse = new WelletraLoginResponse();
 
                 State check = SystemStatus.Instance().Check;
                 AuthenticateResponse authenticateResponse = service.AuthenticateToWelletraServer(userId, password);
@@ -28,10 +28,10 @@ namespace WelletraController
                 // still replaces them.
                 WelletraSystem.Instance().MailSettings = authenticateResponse.MailSettings;
 
-                WelletraLoginResponse.ErrorCode = authenticateResponse.ErrorCode;
-                WelletraLoginResponse.IsAuthenticated = authenticateResponse.IsAuthenticated;
-                WelletraLoginResponse.ErrorMessage = authenticateResponse.Message;
-                service.Notify(WelletraLoginResponse);
+                loginResponse.ErrorCode = authenticateResponse.ErrorCode;
+                loginResponse.IsAuthenticated = authenticateResponse.IsAuthenticated;
+                loginResponse.ErrorMessage = authenticateResponse.Message;
+                service.Notify(loginResponse);
                 service.Detach(observer);
             }
             catch (Exception ex)

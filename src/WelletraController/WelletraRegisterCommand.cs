@@ -20,7 +20,7 @@ namespace WelletraController
             {
                 UserService service = new UserService();
                 service.Attach(observer);
-                WelletraRegisterResponse WelletraRegisterResponse = new WelletraRegisterResponse();
+                WelletraRegisterResponse response = new WelletraRegisterResponse();
 
                 State check = SystemStatus.Instance().Check;
 
@@ -28,10 +28,10 @@ namespace WelletraController
 
                 WelletraSystem.Instance().MailSettings = registerResponse.MailSettings;
 
-                WelletraRegisterResponse.ErrorCode = registerResponse.ErrorCode;
-                WelletraRegisterResponse.IsRegistered = registerResponse.IsRegistered;
-                WelletraRegisterResponse.ErrorMessage = registerResponse.Message;
-                service.Notify(WelletraRegisterResponse);
+                response.ErrorCode = registerResponse.ErrorCode;
+                response.IsRegistered = registerResponse.IsRegistered;
+                response.ErrorMessage = registerResponse.Message;
+                service.Notify(response);
                 service.Detach(observer);
             }
             catch (Exception ex)

@@ -193,44 +193,44 @@ namespace Welletra.UI
         {
             // messageText must not be null, because SetFormSizeRatio reads its Length. The
             // overloads that return void drop the user's choice.
-            CMessageBox o = new CMessageBox();
-            o.SetMessage(messageText);
-            o.AddIconImage(enumMessageIcon.Information);
-            o.AddButton(enumMessageButton.OK);
-            SetFormSizeRatio(o, messageText);
-            o.ShowDialog();
+            CMessageBox messageBox = new CMessageBox();
+            messageBox.SetMessage(messageText);
+            messageBox.AddIconImage(enumMessageIcon.Information);
+            messageBox.AddButton(enumMessageButton.OK);
+            SetFormSizeRatio(messageBox, messageText);
+            messageBox.ShowDialog();
         }
 
         internal static void Show(IWin32Window parent, string messageText)
         {
-            CMessageBox o = new CMessageBox();
-            o.SetMessage(messageText);
-            o.AddIconImage(enumMessageIcon.Information);
-            o.AddButton(enumMessageButton.OK);
-            SetFormSizeRatio(o, messageText);
-            o.ShowDialog(parent);
+            CMessageBox messageBox = new CMessageBox();
+            messageBox.SetMessage(messageText);
+            messageBox.AddIconImage(enumMessageIcon.Information);
+            messageBox.AddButton(enumMessageButton.OK);
+            SetFormSizeRatio(messageBox, messageText);
+            messageBox.ShowDialog(parent);
         }
 
         internal static void Show(string messageText, string messageTitle)
         {
-            CMessageBox o = new CMessageBox();
-            o.Text = messageTitle;
-            o.SetMessage(messageText);
-            o.AddIconImage(enumMessageIcon.Information);
-            o.AddButton(enumMessageButton.OK);
-            SetFormSizeRatio(o, messageText);
-            o.ShowDialog();
+            CMessageBox messageBox = new CMessageBox();
+            messageBox.Text = messageTitle;
+            messageBox.SetMessage(messageText);
+            messageBox.AddIconImage(enumMessageIcon.Information);
+            messageBox.AddButton(enumMessageButton.OK);
+            SetFormSizeRatio(messageBox, messageText);
+            messageBox.ShowDialog();
         }
 
         internal static void Show(IWin32Window parent, string messageText, string messageTitle)
         {
-            CMessageBox o = new CMessageBox();
-            o.Text = messageTitle;
-            o.SetMessage(messageText);
-            o.AddIconImage(enumMessageIcon.Information);
-            o.AddButton(enumMessageButton.OK);
-            SetFormSizeRatio(o, messageText);
-            o.ShowDialog(parent);
+            CMessageBox messageBox = new CMessageBox();
+            messageBox.Text = messageTitle;
+            messageBox.SetMessage(messageText);
+            messageBox.AddIconImage(enumMessageIcon.Information);
+            messageBox.AddButton(enumMessageButton.OK);
+            SetFormSizeRatio(messageBox, messageText);
+            messageBox.ShowDialog(parent);
         }
 
         /// <summary>
@@ -240,25 +240,25 @@ namespace Welletra.UI
         internal static DialogResult Show(string messageText, string messageTitle,
                     enumMessageIcon messageIcon, enumMessageButton messageButton)
         {
-            CMessageBox o = new CMessageBox();
-            o.SetMessage(messageText);
-            o.Text = messageTitle;
-            o.AddIconImage(messageIcon);
-            o.AddButton(messageButton);
-            SetFormSizeRatio(o, messageText);
-            return o.ShowDialog();
+            CMessageBox messageBox = new CMessageBox();
+            messageBox.SetMessage(messageText);
+            messageBox.Text = messageTitle;
+            messageBox.AddIconImage(messageIcon);
+            messageBox.AddButton(messageButton);
+            SetFormSizeRatio(messageBox, messageText);
+            return messageBox.ShowDialog();
         }
 
         internal static DialogResult Show(IWin32Window parent, string messageText, string messageTitle,
                     enumMessageIcon messageIcon, enumMessageButton messageButton)
         {
-            CMessageBox o = new CMessageBox();
-            o.SetMessage(messageText);
-            o.Text = messageTitle;
-            o.AddIconImage(messageIcon);
-            o.AddButton(messageButton);
-            SetFormSizeRatio(o, messageText);
-            return o.ShowDialog(parent);
+            CMessageBox messageBox = new CMessageBox();
+            messageBox.SetMessage(messageText);
+            messageBox.Text = messageTitle;
+            messageBox.AddIconImage(messageIcon);
+            messageBox.AddButton(messageButton);
+            SetFormSizeRatio(messageBox, messageText);
+            return messageBox.ShowDialog(parent);
         }
 
         /// <summary>
@@ -268,24 +268,24 @@ namespace Welletra.UI
         /// </summary>
         private static void SetFormSizeRatio(Form form, string msg)
         {
-            int i = 3;
+            int divisor = 3;
             int len = msg.Length;
             if (len < 25)
             {
-                i = 6;
+                divisor = 6;
             }
             else if (len < 65)
             {
-                i = 5;
+                divisor = 5;
             }
             else if (len <= 160)
             {
-                i = 4;
+                divisor = 4;
             }
             // WPF SystemParameters reports device-independent units (1/96 inch), not WinForms
             // pixels.
-            form.Width = (int)(System.Windows.SystemParameters.PrimaryScreenWidth) / i;
-            form.Height = (int)(System.Windows.SystemParameters.PrimaryScreenHeight) / i;
+            form.Width = (int)(System.Windows.SystemParameters.PrimaryScreenWidth) / divisor;
+            form.Height = (int)(System.Windows.SystemParameters.PrimaryScreenHeight) / divisor;
         }
 
         #endregion     

@@ -71,12 +71,10 @@ namespace Welletra.UI
 
             // Every Outlook account is registered, not just the chosen profile. Settings are saved
             // only when at least one account was found.
-            List<string> EmailList = new List<string>();
-
-            EmailList = WelletraSystem.Instance().GetAllAccountsFromOutlook();
-            if (EmailList != null && EmailList.Count > 0)
+            List<string> emailList = WelletraSystem.Instance().GetAllAccountsFromOutlook();
+            if (emailList != null && emailList.Count > 0)
             {
-                foreach (string email in EmailList)
+                foreach (string email in emailList)
                 {
                     CalendarInfo info = new CalendarInfo();
                     info.CalendarType = (int)CalendarType.Outlook;
